@@ -14,6 +14,7 @@ using Xunit;
 public class UnibillHelperTests
 {
 	private const string AmazonReceipt = "{\"userId\":\"user\",\"receiptId\":\"receipt\",\"sku\":\"blast.fullversion\"}";
+	private static string licenceServer = StartLicenceServer();
 	private UnibillHelper helper = new UnibillHelper();
 
 	public UnibillHelperTests()
@@ -34,6 +35,14 @@ public class UnibillHelperTests
 		Unibiller.onPurchaseCompleteEvent = null;
 		Unibiller.onPurchaseDeferred = null;
 		Application.loadedLevelName = string.Empty;
+		Environment.SetEnvironmentVariable("WWW_HOST", licenceServer);
+	}
+
+	private static string StartLicenceServer()
+	{
+		string host = "http://127.0.0.1:" + FreeLoopbackPort();
+		LicenceServer.Start(host + "/");
+		return host;
 	}
 
 	private static int FreeLoopbackPort()
@@ -166,11 +175,36 @@ public class UnibillHelperTests
 	}
 
 	[Fact]
+	public void LicenceServerRefusesAPurchase()
+	{
+		helper.Start();
+		Assert.Equal(LanguageManager.GetText("IAPReceiptRejected"), Purchase(AmazonReceipt));
+		Assert.False(GUIAbout.unlocked);
+	}
+
+	[Fact]
+	public void LicenceServerRefusesARestore()
+	{
+		helper.Start();
+		Unibiller.onTransactionsRestored(true);
+		Frames();
+		Assert.Equal(LanguageManager.GetText("IAPDisclaimer"), GUIAbout.messageString);
+		UnibillHelper.items[0].receipt = AmazonReceipt;
+		Unibiller.onTransactionsRestored(true);
+		Frames();
+		Assert.Equal(LanguageManager.GetText("IAPReceiptRejected"), GUIAbout.messageString);
+		Assert.False(GUIAbout.unlocked);
+	}
+
+	[Fact]
 	public void UnreachableServerShowsAnError()
 	{
 		Environment.SetEnvironmentVariable("WWW_HOST", "http://127.0.0.1:" + FreeLoopbackPort());
 		helper.Start();
 		Assert.StartsWith("Error. ", Purchase(AmazonReceipt));
+		Unibiller.onTransactionsRestored(true);
+		Frames();
+		Assert.Equal(LanguageManager.GetText("AboutInternetVerify"), GUIAbout.messageString);
 		Assert.False(GUIAbout.unlocked);
 	}
 }
