@@ -1,5 +1,3 @@
-using System;
-
 public class GUIAbout
 {
 	public static bool unibill = true;
