@@ -51,19 +51,18 @@ public class UnibillHelper : MonoBehaviour
 				gameObject.SetActive(false);
 				return;
 			}
-			Unibiller.onBillerReady += new Action<UnibillState>(onBillerReady);
-			Unibiller.onTransactionsRestored += new Action<bool>(onTransactionsRestored);
-			Unibiller.onPurchaseFailed += new Action<PurchaseFailedEvent>(onFailed);
-			Unibiller.onPurchaseCompleteEvent += new Action<PurchaseEvent>(onPurchased);
-			Unibiller.onPurchaseDeferred += new Action<PurchasableItem>(onDeferred);
+			Unibiller.onBillerReady += onBillerReady;
+			Unibiller.onTransactionsRestored += onTransactionsRestored;
+			Unibiller.onPurchaseFailed += onFailed;
+			Unibiller.onPurchaseCompleteEvent += onPurchased;
+			Unibiller.onPurchaseDeferred += onDeferred;
 			Unibiller.Initialise();
 			StartCoroutine(DelayedUnibillCheck());
 			if (Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.IPhonePlayer)
 			{
 				IAppleExtensions appleExtensions = Unibiller.getAppleExtensions();
-				appleExtensions.onAppReceiptRefreshed += new Action<string>(onAppReceiptRefreshed);
-				appleExtensions.onAppReceiptRefreshFailed += new Action(onAppReceiptRefreshFailed);
-				return;
+				appleExtensions.onAppReceiptRefreshed += onAppReceiptRefreshed;
+				appleExtensions.onAppReceiptRefreshFailed += onAppReceiptRefreshFailed;
 			}
 		}
 		else
