@@ -166,35 +166,35 @@ public class UnibillHelper : MonoBehaviour
 	public virtual void onFailed(PurchaseFailedEvent e)
 	{
 		Debug.Log("Purchase failed: " + e.Reason);
-		if ((UnityBuiltins.parseInt((int)e.Reason) == 0))
+		if (e.Reason == PurchaseFailureReason.SYSTEM_NOT_READY)
 		{
 			GUIAbout.messageString = LanguageManager.GetText("IAPSystemNotReady");
 		}
-		if ((UnityBuiltins.parseInt((int)e.Reason) == 1))
+		if (e.Reason == PurchaseFailureReason.SYSTEM_NOT_AVAILABLE)
 		{
 			GUIAbout.messageString = LanguageManager.GetText("IAPSystemNotAvailable");
 		}
-		if ((UnityBuiltins.parseInt((int)e.Reason) == 2))
+		if (e.Reason == PurchaseFailureReason.ALREADY_OWNED)
 		{
 			GUIAbout.messageString = LanguageManager.GetText("IAPPressRestore");
 		}
-		if ((UnityBuiltins.parseInt((int)e.Reason) == 3))
+		if (e.Reason == PurchaseFailureReason.ITEM_NOT_AVAILABLE)
 		{
 			GUIAbout.messageString = LanguageManager.GetText("IAPItemNotAvailable");
 		}
-		if ((UnityBuiltins.parseInt((int)e.Reason) == 4))
+		if (e.Reason == PurchaseFailureReason.INVALID_RECEIPT)
 		{
 			GUIAbout.messageString = LanguageManager.GetText("IAPInvalidReceipt");
 		}
-		if ((UnityBuiltins.parseInt((int)e.Reason) == 5))
+		if (e.Reason == PurchaseFailureReason.CANCELLED)
 		{
 			GUIAbout.messageString = LanguageManager.GetText("IAPPurchaseCancelled");
 		}
-		if ((UnityBuiltins.parseInt((int)e.Reason) == 6))
+		if (e.Reason == PurchaseFailureReason.PAYMENT_DECLINED)
 		{
 			GUIAbout.messageString = LanguageManager.GetText("IAPPaymentDeclined");
 		}
-		if ((UnityBuiltins.parseInt((int)e.Reason) == 7))
+		if (e.Reason == PurchaseFailureReason.UNKNOWN)
 		{
 			GUIAbout.messageString = LanguageManager.GetText("IAPUnknownError");
 		}
