@@ -249,7 +249,7 @@ public class UnibillHelper : MonoBehaviour
 						GUIAbout.messageString = "Error. " + val_post.error;
 						yield break;
 					}
-					var lines = (val_post.text.Split(("\n")[0]));
+					var lines = val_post.text.Split('\n');
 					if ((lines[0] == "Valid"))
 					{
 						Debug.Log("Receipt validated remotely");
@@ -319,7 +319,7 @@ public class UnibillHelper : MonoBehaviour
 						GUIAbout.messageString = "Error. " + val_post.error;
 						yield break;
 					}
-					var lines = (val_post.text.Split(("\n")[0]));
+					var lines = val_post.text.Split('\n');
 					if ((lines[0] == "Valid"))
 					{
 						Debug.Log("Receipt validated remotely");
@@ -385,7 +385,7 @@ public class UnibillHelper : MonoBehaviour
 						GUIAbout.messageString = "Error. " + val_post.error;
 						yield break;
 					}
-					var lines = (val_post.text.Split(("\n")[0]));
+					var lines = val_post.text.Split('\n');
 					if ((lines[0] == "Valid"))
 					{
 						Debug.Log("Receipt validated remotely");
@@ -547,7 +547,7 @@ public class UnibillHelper : MonoBehaviour
 		}
 		else
 		{
-			var subslines = (check_post.text.Split(("|")[0]));
+			var subslines = check_post.text.Split('|');
 			if (check_post.text.Contains("License Verified."))
 			{
 				var keytemp = GUIAbout.generatePassword(SystemInfo.deviceUniqueIdentifier, GUIAbout.gameNameKEY);
@@ -596,7 +596,7 @@ public class UnibillHelper : MonoBehaviour
 	{
 		var address = Shell.shell("/sbin/ifconfig", "en0");
 		address = address.Substring(((address.IndexOf("ether") + 6)), 17);
-		var items = (address.Split((":")[0]));
+		var items = address.Split(':');
 		byte[] data = new byte[6];
 		for (int i = 0; i < 6; i++)
 		{
