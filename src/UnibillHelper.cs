@@ -209,7 +209,7 @@ public class UnibillHelper : MonoBehaviour
 		if (preReceipt != string.Empty && preReceipt != null)
 		{
 			yield return null;
-			if (GUIAbout.appStore == AppStore.MacAppStore || (GUIAbout.appStore == AppStore.iOSAppStore))
+			if (GUIAbout.appStore == AppStore.MacAppStore || GUIAbout.appStore == AppStore.iOSAppStore)
 			{
 				if (AppleValidate(preReceipt))
 				{
@@ -224,8 +224,8 @@ public class UnibillHelper : MonoBehaviour
 					{
 						thePurch = "Subscription";
 					}
-					string tempReceipt = (preReceipt.Replace("\n", string.Empty));
-					tempReceipt = (tempReceipt.Replace("\r", string.Empty));
+					string tempReceipt = preReceipt.Replace("\n", string.Empty);
+					tempReceipt = tempReceipt.Replace("\r", string.Empty);
 					var myform = new WWWForm();
 					myform.AddField("restore", restore.ToString());
 					myform.AddField("purchase", thePurch);
@@ -240,17 +240,17 @@ public class UnibillHelper : MonoBehaviour
 						myform.AddField("store", "iOS AppStore");
 					}
 					myform.AddField("receipt", tempReceipt);
-					myform.AddField("hash", Md5.Md5Sum((SystemInfo.deviceUniqueIdentifier + "YOUR_RECEIPT_HASH_SALT")));
+					myform.AddField("hash", Md5.Md5Sum(SystemInfo.deviceUniqueIdentifier + "YOUR_RECEIPT_HASH_SALT"));
 					WWW val_post = new WWW(macvaladdress, myform);
 					yield return val_post;
-					if (!(string.IsNullOrEmpty(val_post.error)))
+					if (!string.IsNullOrEmpty(val_post.error))
 					{
 						GUIAbout.showOK = true;
 						GUIAbout.messageString = "Error. " + val_post.error;
 						yield break;
 					}
 					var lines = val_post.text.Split('\n');
-					if ((lines[0] == "Valid"))
+					if (lines[0] == "Valid")
 					{
 						Debug.Log("Receipt validated remotely");
 						if (theItem == items[0].LocalId)
@@ -310,17 +310,17 @@ public class UnibillHelper : MonoBehaviour
 					myform.AddField("deviceid", SystemInfo.deviceUniqueIdentifier);
 					myform.AddField("store", "GooglePlay");
 					myform.AddField("receipt", preReceipt);
-					myform.AddField("hash", Md5.Md5Sum((SystemInfo.deviceUniqueIdentifier + "YOUR_RECEIPT_HASH_SALT")));
+					myform.AddField("hash", Md5.Md5Sum(SystemInfo.deviceUniqueIdentifier + "YOUR_RECEIPT_HASH_SALT"));
 					WWW val_post = new WWW(googvaladdress, myform);
 					yield return val_post;
-					if (!(string.IsNullOrEmpty(val_post.error)))
+					if (!string.IsNullOrEmpty(val_post.error))
 					{
 						GUIAbout.showOK = true;
 						GUIAbout.messageString = "Error. " + val_post.error;
 						yield break;
 					}
 					var lines = val_post.text.Split('\n');
-					if ((lines[0] == "Valid"))
+					if (lines[0] == "Valid")
 					{
 						Debug.Log("Receipt validated remotely");
 						if (theItem == items[0].LocalId)
@@ -376,17 +376,17 @@ public class UnibillHelper : MonoBehaviour
 					myform.AddField("deviceid", SystemInfo.deviceUniqueIdentifier);
 					myform.AddField("store", "Amazon");
 					myform.AddField("receipt", preReceipt);
-					myform.AddField("hash", Md5.Md5Sum((SystemInfo.deviceUniqueIdentifier + "YOUR_RECEIPT_HASH_SALT")));
+					myform.AddField("hash", Md5.Md5Sum(SystemInfo.deviceUniqueIdentifier + "YOUR_RECEIPT_HASH_SALT"));
 					WWW val_post = new WWW(amazvaladdress, myform);
 					yield return val_post;
-					if (!(string.IsNullOrEmpty(val_post.error)))
+					if (!string.IsNullOrEmpty(val_post.error))
 					{
 						GUIAbout.showOK = true;
 						GUIAbout.messageString = "Error. " + val_post.error;
 						yield break;
 					}
 					var lines = val_post.text.Split('\n');
-					if ((lines[0] == "Valid"))
+					if (lines[0] == "Valid")
 					{
 						Debug.Log("Receipt validated remotely");
 						if (theItem == items[0].LocalId)
@@ -524,10 +524,10 @@ public class UnibillHelper : MonoBehaviour
 		newform.AddField("id", "null");
 		newform.AddField("Game", gameName);
 		newform.AddField("Email", SystemInfo.deviceUniqueIdentifier);
-		newform.AddField("Hash", Md5.Md5Sum((SystemInfo.deviceUniqueIdentifier + "YOUR_RESTORE_HASH_SALT")));
+		newform.AddField("Hash", Md5.Md5Sum(SystemInfo.deviceUniqueIdentifier + "YOUR_RESTORE_HASH_SALT"));
 		WWW check_post = new WWW(checkdirectaddress, newform);
 		yield return check_post;
-		if (!(string.IsNullOrEmpty(check_post.error)))
+		if (!string.IsNullOrEmpty(check_post.error))
 		{
 			GUIAbout.showOK = true;
 			GUIAbout.messageString = LanguageManager.GetText("AboutInternetVerify");
@@ -551,7 +551,7 @@ public class UnibillHelper : MonoBehaviour
 			if (check_post.text.Contains("License Verified."))
 			{
 				var keytemp = GUIAbout.generatePassword(SystemInfo.deviceUniqueIdentifier, GUIAbout.gameNameKEY);
-				if ((subslines[1] == Md5.Md5Sum((keytemp + "YOUR_KEY_HASH_SALT"))))
+				if (subslines[1] == Md5.Md5Sum(keytemp + "YOUR_KEY_HASH_SALT"))
 				{
 					GUIAbout.unlocked = true;
 					PlayerPrefs.SetString("Email", SystemInfo.deviceUniqueIdentifier);
@@ -561,7 +561,7 @@ public class UnibillHelper : MonoBehaviour
 			else if (check_post.text.Contains("Subscription Verified."))
 			{
 				var keytemp = GUIAbout.generatePassword(SystemInfo.deviceUniqueIdentifier, "Subscription");
-				if ((subslines[2] == Md5.Md5Sum((keytemp + "YOUR_KEY_HASH_SALT"))))
+				if (subslines[2] == Md5.Md5Sum(keytemp + "YOUR_KEY_HASH_SALT"))
 				{
 					GUIAbout.unlocked = true;
 					PlayerPrefs.SetString("Email", SystemInfo.deviceUniqueIdentifier);
@@ -572,12 +572,12 @@ public class UnibillHelper : MonoBehaviour
 			else if (check_post.text.Contains("Tokens Verified."))
 			{
 				var keytemp = GUIAbout.generatePassword(SystemInfo.deviceUniqueIdentifier, "PayPerPlay");
-				if ((subslines[2] == Md5.Md5Sum((keytemp + "YOUR_KEY_HASH_SALT"))))
+				if (subslines[2] == Md5.Md5Sum(keytemp + "YOUR_KEY_HASH_SALT"))
 				{
 					PlayerPrefs.SetString("Email", SystemInfo.deviceUniqueIdentifier);
 					PlayerPrefs.SetString("KeyCode", keytemp);
 					GUIAbout.koins = UnityBuiltins.parseInt(subslines[0]);
-					if ((GUIAbout.koins < 1))
+					if (GUIAbout.koins < 1)
 					{
 						GUIAbout.showOK = true;
 						GUIAbout.messageString = LanguageManager.GetText("AboutCoinsFinished");
@@ -595,13 +595,13 @@ public class UnibillHelper : MonoBehaviour
 	public virtual byte[] getMacAddress()
 	{
 		var address = Shell.shell("/sbin/ifconfig", "en0");
-		address = address.Substring(((address.IndexOf("ether") + 6)), 17);
+		address = address.Substring(address.IndexOf("ether") + 6, 17);
 		var items = address.Split(':');
 		byte[] data = new byte[6];
 		for (int i = 0; i < 6; i++)
 		{
 			int value = int.Parse(items[i], System.Globalization.NumberStyles.HexNumber);
-			data[i] = ((byte)(value & 255));
+			data[i] = (byte)(value & 255);
 		}
 		return data;
 	}
