@@ -430,35 +430,15 @@ public class UnibillHelper : MonoBehaviour
 
 	public virtual bool AmazonValidate(string encReceipt)
 	{
-		object decoded = Unibill.Impl.MiniJSON.jsonDecode(encReceipt);
-		if (!(decoded is Dictionary<string, object>))
-		{
-			decoded = RuntimeServices.Coerce(decoded, typeof(Dictionary<string, object>));
-		}
-		var receiptData = (Dictionary<string, object>)decoded;
+		var receiptData = (Dictionary<string, object>)MiniJSON.jsonDecode(encReceipt);
 		return receiptData.Count > 2 && RuntimeServices.ToBool(receiptData["userId"]) && RuntimeServices.ToBool(receiptData["receiptId"]);
 	}
 
 	public virtual bool GoogleValidate(string encReceipt)
 	{
-		object decoded = Unibill.Impl.MiniJSON.jsonDecode(encReceipt);
-		if (!(decoded is Dictionary<string, object>))
-		{
-			decoded = RuntimeServices.Coerce(decoded, typeof(Dictionary<string, object>));
-		}
-		var receiptData = (Dictionary<string, object>)decoded;
-		object jsonValue = receiptData["json"];
-		if (!(jsonValue is string))
-		{
-			jsonValue = RuntimeServices.Coerce(jsonValue, typeof(string));
-		}
-		var originalJson = (string)jsonValue;
-		object signatureValue = receiptData["signature"];
-		if (!(signatureValue is string))
-		{
-			signatureValue = RuntimeServices.Coerce(signatureValue, typeof(string));
-		}
-		var signature = (string)signatureValue;
+		var receiptData = (Dictionary<string, object>)MiniJSON.jsonDecode(encReceipt);
+		var originalJson = (string)RuntimeServices.Coerce(receiptData["json"], typeof(string));
+		var signature = (string)RuntimeServices.Coerce(receiptData["signature"], typeof(string));
 		RSACryptoServiceProvider RSA = new RSACryptoServiceProvider();
 		RSA.FromXmlString("<RSAKeyValue><Modulus>" + Modulus + "</Modulus><Exponent>" + Exponent + "</Exponent></RSAKeyValue>");
 		byte[] signbytye = System.Convert.FromBase64String(signature);
