@@ -444,8 +444,7 @@ public class UnibillHelper : MonoBehaviour
 		byte[] signbytye = System.Convert.FromBase64String(signature);
 		SHA1Managed SHhash = new SHA1Managed();
 		byte[] tobytes = Encoding.UTF8.GetBytes(originalJson);
-		bool verifybytes = RSA.VerifyData(tobytes, SHhash, signbytye);
-		return verifybytes;
+		return RSA.VerifyData(tobytes, SHhash, signbytye);
 	}
 
 	public virtual bool AppleValidate(string encReceipt)
