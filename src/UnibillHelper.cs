@@ -584,8 +584,4 @@ public class UnibillHelper : MonoBehaviour
 		}
 		return data;
 	}
-
-	public virtual void Main()
-	{
-	}
 }
